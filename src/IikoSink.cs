@@ -1,0 +1,33 @@
+using System;
+using Resto.Front.Api;
+using Serilog;
+using Serilog.Configuration;
+using Serilog.Core;
+using Serilog.Events;
+
+namespace Plugin.Extension {
+    public static class IikoSinkExtensions {
+        public static LoggerConfiguration IikoSink(this LoggerSinkConfiguration writeTo, IFormatProvider formatProvider) {
+            return writeTo.Sink(new IikoSink(formatProvider));
+        }
+    }
+
+    public sealed class IikoSink : ILogEventSink {
+        private readonly IFormatProvider formatProvider;
+
+        public IikoSink(IFormatProvider formatProvider) {
+            this.formatProvider = formatProvider;
+        }
+
+        public void Emit(LogEvent logEvent) {
+            var message = logEvent.RenderMessage(formatProvider);
+            if (logEvent.Level == LogEventLevel.Warning) {
+                PluginContext.Log.Warn(message);
+            } else if (logEvent.Level > LogEventLevel.Warning) {
+                PluginContext.Log.Error(message, logEvent.Exception);
+            } else {
+                PluginContext.Log.Info(message);
+            }
+        }
+    }
+}
